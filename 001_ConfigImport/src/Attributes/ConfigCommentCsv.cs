@@ -1,0 +1,18 @@
+using System;
+
+namespace ConfigImport.Attributes
+{
+    public class ConfigCommentCsv : Attribute
+    {
+        /// <summary>
+        /// ErrorText defaults to an empty string when not given.
+        /// </summary>
+        public ConfigCommentCsv(string comment, string errorText = "")
+        {
+            Comment = comment;
+            ErrorText = errorText;
+        }
+        public string Comment { get; protected set; }
+        public string ErrorText { get; protected set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ConfigImport.Attributes
+{
+    public interface INamedAttribute
+    {
+        string KeyName { get; }
+    }
+}
