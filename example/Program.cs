@@ -59,6 +59,8 @@ namespace Example
                 Console.WriteLine($"{item.Path}: {item.GetValue() ?? "-"} ({item.Quality}), {options.Datatype.Name}, {options.AccessRights}, " +
                                   $"persistent {options.Persistent}, historize {options.Historize}, unit '{options.Unit}'");
             }
+
+            DefinitionFile.Run();
         }
     }
 }
