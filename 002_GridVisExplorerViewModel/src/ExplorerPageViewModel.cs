@@ -11,22 +11,22 @@ using System.Windows.Input;
 using GridVisExplorer.View;
 using GridVisExplorer.ViewModel.Data;
 using Newtonsoft.Json;
-using NXA.Toolbox.BMS;
-using NXA.Toolbox.Config;
-using NXA.Toolbox.Data.Extensions;
+using ZENMETIX.Toolbox.BMS;
+using ZENMETIX.Toolbox.Config;
+using ZENMETIX.Toolbox.Data.Extensions;
 using nxaPlugin.GridVis.Data;
-using nxaWPFBase.Localization;
-using nxaWPFBase.View;
-using nxaWPFBase.ViewBase;
-using nxaWPFBase.ViewModelBase;
-using nxaWPFBase.WPF;
+using NxaLocalization = zenmetixWPFBase.Localization.ZenmetixLocalization;
+using zenmetixWPFBase.View;
+using zenmetixWPFBase.ViewBase;
+using zenmetixWPFBase.ViewModelBase;
+using zenmetixWPFBase.WPF;
 
 namespace GridVisExplorer.ViewModel
 {
     /// <summary>
     /// class ExplorerPageViewModel
     /// </summary>
-    public class ExplorerPageViewModel : NxaPageNxaViewModel<IExplorerView>
+    public class ExplorerPageViewModel : ZenmetixPageZenmetixViewModel<IExplorerView>
     {
         #region Members
 
@@ -1248,9 +1248,9 @@ namespace GridVisExplorer.ViewModel
                 mGridVisServers__.Clear();
                 foreach (var item in servers)
                 {
-                    // Only servers in the Online state are listed. SaveServers writes back only
-                    // this list, so servers in other states are left out of the saved file.
-                    if (item.State == ConfigImport.ConfigState.Online)
+                    // Only enabled servers are listed. SaveServers writes back only this list, so
+                    // servers in other states are left out of the saved file.
+                    if (item.State == ConfigImport.ConfigState.Enabled)
                     {
                         mGridVisServers__.Add(item);
                     }
@@ -1328,9 +1328,9 @@ namespace GridVisExplorer.ViewModel
 
             foreach (var datapoint in mBmsDatapoints__)
             {
-                // Only entries that are online and have every key part filled in become tree
+                // Only entries that are enabled and have every key part filled in become tree
                 // nodes. Others stay in the list and are still written back on the next save.
-                if (datapoint.State != ConfigImport.ConfigState.Online)
+                if (datapoint.State != ConfigImport.ConfigState.Enabled)
                 {
                     continue;
                 }

@@ -1,0 +1,9 @@
+namespace GridVisExplorer.View
+{
+    public interface IPollingView
+    {
+        void Close(bool result);
+
+        void PollingIntervalValid(bool valid);
+    }
+}
