@@ -19,14 +19,6 @@ namespace Tests
             File.Delete(mPath__);
         }
 
-        private List<T> SaveAndLoad<T>(List<T> entries) where T : IConfigBase, new()
-        {
-            new ConfigReaderWriterCsv(mPath__, null, ";").Save(entries, null, false);
-            var read = new List<T>();
-            new ConfigReaderWriterCsv(mPath__, null, ";").LoadOnlyValid(read);
-            return read;
-        }
-
         public class Meter : ConfigBase
         {
             [ConfigCsv(0)]
@@ -41,21 +33,22 @@ namespace Tests
         [Fact]
         public void AttributedEntriesRoundTripThroughConditionsAndTransforms()
         {
-            var read = SaveAndLoad(new List<Meter>
+            new ConfigReaderWriterCsv(mPath__, null, ";").Save(new List<Meter>
             {
                 new Meter { Name = "MAIN feed", PollingIntervalInSec = 15, State = ConfigState.Disabled, Comment = "spare; unused" },
                 new Meter { Name = "pump" }
-            });
+            }, null, false);
             File.AppendAllLines(mPath__, new[] { "fan;" });
+            var read = new List<Meter>();
             new ConfigReaderWriterCsv(mPath__, null, ";").LoadOnlyValid(read);
 
             Assert.Equal("main feed;15;Disabled;spare; unused", File.ReadAllLines(mPath__)[0]);
-            Assert.Equal(new[] { "Main feed", "Pump", "Main feed", "Pump", "Fan" }, read.ConvertAll(m => m.Name));
+            Assert.Equal(new[] { "Main feed", "Pump", "Fan" }, read.ConvertAll(m => m.Name));
             Assert.Equal(15, read[0].PollingIntervalInSec);
             Assert.Equal(ConfigState.Disabled, read[0].State);
             Assert.Equal("spare; unused", read[0].Comment);
             Assert.Equal(ConfigState.Enabled, read[1].State);
-            Assert.Equal(60, read[4].PollingIntervalInSec);
+            Assert.Equal(60, read[2].PollingIntervalInSec);
         }
 
         public static object OrDash(object value)
@@ -78,7 +71,7 @@ namespace Tests
         [Fact]
         public void AFailedWriteConditionLeavesTheColumnEmpty()
         {
-            SaveAndLoad(new List<Note> { new Note() });
+            new ConfigReaderWriterCsv(mPath__, null, ";").Save(new List<Note> { new Note() }, null, false);
 
             Assert.Equal(";-;Enabled;", File.ReadAllText(mPath__).TrimEnd());
         }
