@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using GridVisExplorer.View;
 using GridVisExplorer.ViewModel.Data;
@@ -34,6 +35,7 @@ namespace GridVisExplorer.ViewModel
         private bool mUiEnabled__;
 
         private ObservableCollection<GridVisServer> mGridVisServers__;
+        private readonly List<GridVisServer> mOtherServers__ = new List<GridVisServer>();
         private GridVisServer mSelectedGridVisServer__;
 
         private readonly ObservableCollection<GridVisProject> mOnlineProjects__;
@@ -426,6 +428,10 @@ namespace GridVisExplorer.ViewModel
         private void DeleteBmsCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             mMainView__.UnLockUi(this);
+            if (e.Error != null)
+            {
+                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
+            }
             ConvertDatapointsToProjects();
         }
 
@@ -573,7 +579,10 @@ namespace GridVisExplorer.ViewModel
                 if (responseStream != null)
                 {
                     string responseJson;
-                    responseJson = new StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
+                    using (var reader = new StreamReader(responseStream, Encoding.UTF8))
+                    {
+                        responseJson = reader.ReadToEnd();
+                    }
 
                     try
                     {
@@ -808,7 +817,10 @@ namespace GridVisExplorer.ViewModel
                 if (responseStream != null)
                 {
                     string responseJson;
-                    responseJson = new StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
+                    using (var reader = new StreamReader(responseStream, Encoding.UTF8))
+                    {
+                        responseJson = reader.ReadToEnd();
+                    }
 
                     try
                     {
@@ -873,7 +885,10 @@ namespace GridVisExplorer.ViewModel
                 if (responseStream != null)
                 {
                     string responseJson;
-                    responseJson = new StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
+                    using (var reader = new StreamReader(responseStream, Encoding.UTF8))
+                    {
+                        responseJson = reader.ReadToEnd();
+                    }
 
                     try
                     {
@@ -945,6 +960,10 @@ namespace GridVisExplorer.ViewModel
         private void ChangePollingBmsCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             mMainView__.UnLockUi(this);
+            if (e.Error != null)
+            {
+                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
+            }
             ConvertDatapointsToProjects();
         }
 
@@ -1246,13 +1265,18 @@ namespace GridVisExplorer.ViewModel
                 }
 
                 mGridVisServers__.Clear();
+                mOtherServers__.Clear();
                 foreach (var item in servers)
                 {
-                    // Only enabled servers are listed. SaveServers writes back only this list, so
-                    // servers in other states are left out of the saved file.
+                    // Only enabled servers are listed. Servers in other states are kept aside and
+                    // SaveServers writes them back after the listed ones.
                     if (item.State == ConfigImport.ConfigState.Enabled)
                     {
                         mGridVisServers__.Add(item);
+                    }
+                    else
+                    {
+                        mOtherServers__.Add(item);
                     }
                 }
             }
@@ -1426,6 +1450,10 @@ namespace GridVisExplorer.ViewModel
         private void ConverterProjectsToDatapointsCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             mMainView__.UnLockUi(this);
+            if (e.Error != null)
+            {
+                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
+            }
             FilterBmsCommandAction(null);
         }
 
@@ -1516,13 +1544,22 @@ namespace GridVisExplorer.ViewModel
             }
         }
 
-        public void ModifySelectedServer(string newUrl)
+        public void ModifySelectedServer(string newName, string newUrl)
         {
             if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitleSaveServers"),
                     NxaLocalization.Instance.GetLanguage("MsgBoxSaveServers")) == MessageBoxResult.Yes)
             {
-                // Only the URL can be changed. The name stays the same because datapoints refer to
-                // their server by name.
+                // Datapoints refer to their server by name, so a new name is given to them too. The
+                // stored tree is rebuilt under it, and online results scanned under the old name are
+                // cleared.
+                if (SelectedGridVisServer.Name != newName)
+                {
+                    mBmsDatapoints__.Where(x => x.ServerName == SelectedGridVisServer.Name).ToList().ForEach(x => x.ServerName = newName);
+                    SelectedGridVisServer.Name = newName;
+                    SaveDatapoints();
+                    SelectedGridVisServer = SelectedGridVisServer;
+                    CollectionViewSource.GetDefaultView(GridVisServers).Refresh();
+                }
                 SelectedGridVisServer.Url = newUrl;
                 SaveServers();
 
@@ -1540,7 +1577,7 @@ namespace GridVisExplorer.ViewModel
                     "xio.GridVis.ServerDefinitions.dat.old"),
                 ";");
             // The previous file is kept as a copy with the ".old" extension.
-            config.Save(GridVisServers.ToList(), null, false);
+            config.Save(GridVisServers.Concat(mOtherServers__).ToList(), null, false);
         }
 
         private void SaveDatapoints()

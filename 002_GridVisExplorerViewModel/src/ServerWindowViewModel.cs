@@ -42,9 +42,7 @@ namespace GridVisExplorer.ViewModel {
             if (Validate()) {
                 if (mModify__) {
                     if (mExplorerPageViewModel__.SelectedGridVisServer != null) {
-                        // Only the URL is passed on, so a name typed while editing is validated
-                        // but never applied.
-                        mExplorerPageViewModel__.ModifySelectedServer(ServerUrl);
+                        mExplorerPageViewModel__.ModifySelectedServer(ServerName, ServerUrl);
                     }
                 }
                 else {
