@@ -117,7 +117,7 @@ namespace Tests
             Assert.Equal("Power", Item(@"Plant\M1\P").Tag);
             Assert.Equal(new object[] { 5.0 }, seen);
             Assert.Equal(new[] { @"Alarm: Plant\M9\A not existing" },
-                ItemHelper.SubscribeItemsFromEnum(mHost__, typeof(Signals), item => { }, ids, subscribed, null, true));
+                ItemHelper.SubscribeItemsFromEnum(mHost__, typeof(Signals), item => { }, ids, null, null, true));
         }
 
         [Fact]

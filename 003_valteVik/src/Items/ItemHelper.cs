@@ -189,8 +189,7 @@ namespace valteVik.Items
             var enumList = System.Enum.GetNames(enumType).ToList();
             foreach (var mem in enumList)
             {
-                // Every name needs an entry in itemIds, and itemFaceList must not be null unless
-                // every subscribe returns before storing.
+                // Every name needs an entry in itemIds; itemFaceList may be null.
                 if (!itemIds.ContainsKey(mem))
                 {
                     if (!ignoreMissing)
@@ -249,7 +248,10 @@ namespace valteVik.Items
             {
                 return false;
             }
-            itemFaceList[key] = facade ?? fallback;
+            if (itemFaceList != null)
+            {
+                itemFaceList[key] = facade ?? fallback;
+            }
             return true;
         }
 
