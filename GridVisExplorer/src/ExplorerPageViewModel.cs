@@ -16,7 +16,7 @@ using ZENMETIX.Toolbox.BMS;
 using ZENMETIX.Toolbox.Config;
 using ZENMETIX.Toolbox.Data.Extensions;
 using nxaPlugin.GridVis.Data;
-using NxaLocalization = zenmetixWPFBase.Localization.ZenmetixLocalization;
+using zenmetixWPFBase.Localization;
 using zenmetixWPFBase.View;
 using zenmetixWPFBase.ViewBase;
 using zenmetixWPFBase.ViewModelBase;
@@ -319,7 +319,7 @@ namespace GridVisExplorer.ViewModel
             mUiEnabled__ = true;
 
             ViewModelLoaded += OnViewModelLoaded;
-            mainView.PageTitle = NxaLocalization.Instance.GetLanguage("PageTitle");
+            mainView.PageTitle = ZenmetixLocalization.Instance.GetLanguage("PageTitle");
         }
         #endregion
 
@@ -407,13 +407,13 @@ namespace GridVisExplorer.ViewModel
         /// <param name="o"></param>
         private void DeleteBmsCommandAction(object o)
         {
-            if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitleDeleteDatapoints"),
-                NxaLocalization.Instance.GetLanguage("MsgBoxDeleteDatapoints")) != MessageBoxResult.Yes)
+            if (View.ShowYesNoQuestionMessage(ZenmetixLocalization.Instance.GetLanguage("TitleDeleteDatapoints"),
+                ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeleteDatapoints")) != MessageBoxResult.Yes)
             {
                 return;
             }
 
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusDelete")); 
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusDelete")); 
             var bw = new BackgroundWorker();
             bw.DoWork += DeleteBmsDoWork;
             bw.RunWorkerCompleted += DeleteBmsCompleted;
@@ -430,7 +430,7 @@ namespace GridVisExplorer.ViewModel
             mMainView__.UnLockUi(this);
             if (e.Error != null)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
             }
             ConvertDatapointsToProjects();
         }
@@ -503,8 +503,8 @@ namespace GridVisExplorer.ViewModel
                 return;
             }
 
-            if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitleDeleteServers"),
-                    NxaLocalization.Instance.GetLanguage("MsgBoxDeleteServers")) == MessageBoxResult.Yes)
+            if (View.ShowYesNoQuestionMessage(ZenmetixLocalization.Instance.GetLanguage("TitleDeleteServers"),
+                    ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeleteServers")) == MessageBoxResult.Yes)
             {
                 // First remove all bms datapoints of selected server
                 mBmsDatapoints__.RemoveAll(x => x.ServerName == SelectedGridVisServer.Name);
@@ -531,7 +531,7 @@ namespace GridVisExplorer.ViewModel
                 return;
             }
 
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusScan"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusScan"));
             var bw = new BackgroundWorker();
             bw.DoWork += ScannerDoWork;
             bw.RunWorkerCompleted += ScannerCompleted;
@@ -570,8 +570,8 @@ namespace GridVisExplorer.ViewModel
                 var response = (HttpWebResponse) request.GetResponse();
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                    View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), 
-                                          NxaLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxHttpError") + response.StatusCode);
+                    View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), 
+                                          ZenmetixLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxHttpError") + response.StatusCode);
                     return;
                 }
 
@@ -592,8 +592,8 @@ namespace GridVisExplorer.ViewModel
                         // JSON, and no devices are scanned.
                         if (projects?.Projects == null || projects.Projects.Count == 0)
                         {
-                            View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                NxaLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
+                            View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                ZenmetixLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
                             return;
                         }
 
@@ -609,20 +609,20 @@ namespace GridVisExplorer.ViewModel
                     }
                     catch (Exception)
                     {
-                        View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                            NxaLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
+                        View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                            ZenmetixLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
                     }
                 }
             }
             catch (WebException ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                      NxaLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ex);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                      ZenmetixLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ex);
             }
             catch (Exception ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                      NxaLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ex);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                      ZenmetixLocalization.Instance.GetLanguage("MsgBoxProjectReadError") + ex);
             }
         }
 
@@ -646,13 +646,13 @@ namespace GridVisExplorer.ViewModel
                 return;
             }
 
-            if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitleSaveDatapoint"),
-                NxaLocalization.Instance.GetLanguage("MsgBoxSaveDatapoint")) != MessageBoxResult.Yes)
+            if (View.ShowYesNoQuestionMessage(ZenmetixLocalization.Instance.GetLanguage("TitleSaveDatapoint"),
+                ZenmetixLocalization.Instance.GetLanguage("MsgBoxSaveDatapoint")) != MessageBoxResult.Yes)
             {
                 return;
             }
 
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusAddDatapoints"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusAddDatapoints"));
             var bw = new BackgroundWorker();
             bw.DoWork += AddDatapointsDoWork;
             bw.RunWorkerCompleted += AddDatapointsCompleted;
@@ -808,8 +808,8 @@ namespace GridVisExplorer.ViewModel
                 var response = (HttpWebResponse)request.GetResponse();
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                    View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                          NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxHttpError") + response.StatusCode);
+                    View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                          ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxHttpError") + response.StatusCode);
                     return;
                 }
 
@@ -828,8 +828,8 @@ namespace GridVisExplorer.ViewModel
 
                         if (devices?.Devices == null || devices.Devices.Count == 0)
                         {
-                            View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
+                            View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
                             return;
                         }
 
@@ -842,20 +842,20 @@ namespace GridVisExplorer.ViewModel
                     }
                     catch (Exception)
                     {
-                        View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                            NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
+                        View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                            ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
                     }
                 }
             }
             catch (WebException ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                      NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                      ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
             }
             catch (Exception ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                      NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                      ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
             }
         }
 
@@ -876,8 +876,8 @@ namespace GridVisExplorer.ViewModel
                 var response = (HttpWebResponse)request.GetResponse();
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                    View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                          NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxHttpError") + response.StatusCode);
+                    View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                          ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxHttpError") + response.StatusCode);
                     return;
                 }
 
@@ -909,20 +909,20 @@ namespace GridVisExplorer.ViewModel
                     }
                     catch (Exception)
                     {
-                        View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                            NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + NxaLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
+                        View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                            ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ZenmetixLocalization.Instance.GetLanguage("MsgBoxJsonParseError") + responseJson);
                     }
                 }
             }
             catch (WebException ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                      NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                      ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
             }
             catch (Exception ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
-                                      NxaLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"),
+                                      ZenmetixLocalization.Instance.GetLanguage("MsgBoxDeviceReadError") + ex);
             }
         }
 
@@ -939,13 +939,13 @@ namespace GridVisExplorer.ViewModel
                 return;
             }
 
-            if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitlePolling"),
-                NxaLocalization.Instance.GetLanguage("MsgBoxSavePolling")) != MessageBoxResult.Yes)
+            if (View.ShowYesNoQuestionMessage(ZenmetixLocalization.Instance.GetLanguage("TitlePolling"),
+                ZenmetixLocalization.Instance.GetLanguage("MsgBoxSavePolling")) != MessageBoxResult.Yes)
             {
                 return;
             }
 
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusChangePolling"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusChangePolling"));
             var bw = new BackgroundWorker();
             bw.DoWork += ChangePollingBmsDoWork;
             bw.RunWorkerCompleted += ChangePollingBmsCompleted;
@@ -962,7 +962,7 @@ namespace GridVisExplorer.ViewModel
             mMainView__.UnLockUi(this);
             if (e.Error != null)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
             }
             ConvertDatapointsToProjects();
         }
@@ -1045,7 +1045,7 @@ namespace GridVisExplorer.ViewModel
         {
             // Pressing Enter and the filter button run the same path. Each run locks the UI until
             // FilterOnlineCompleted unlocks it.
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusFilterOnline"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusFilterOnline"));
             var bw = new BackgroundWorker();
             bw.DoWork += FilterDoWork;
             bw.RunWorkerCompleted += FilterOnlineCompleted;
@@ -1177,8 +1177,8 @@ namespace GridVisExplorer.ViewModel
                 OnlineProjects = result.Target;
                 if (result.TooMuch)
                 {
-                    View.ShowInfoMessage(NxaLocalization.Instance.GetLanguage("MsgBoxInfoTitle"),
-                        NxaLocalization.Instance.GetLanguage("InfoTooMuchValues") ?? "");
+                    View.ShowInfoMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxInfoTitle"),
+                        ZenmetixLocalization.Instance.GetLanguage("InfoTooMuchValues") ?? "");
                 }
             }
 
@@ -1197,8 +1197,8 @@ namespace GridVisExplorer.ViewModel
                 BmsProjects = result.Target;
                 if (result.TooMuch)
                 {
-                    View.ShowInfoMessage(NxaLocalization.Instance.GetLanguage("MsgBoxInfoTitle"),
-                        NxaLocalization.Instance.GetLanguage("InfoTooMuchValues") ?? "");
+                    View.ShowInfoMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxInfoTitle"),
+                        ZenmetixLocalization.Instance.GetLanguage("InfoTooMuchValues") ?? "");
                 }
             }
 
@@ -1211,7 +1211,7 @@ namespace GridVisExplorer.ViewModel
         /// <param name="o"></param>
         private void FilterBmsCommandAction(object o)
         {
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusFilterBms"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusFilterBms"));
             var bw = new BackgroundWorker();
             bw.DoWork += FilterDoWork;
             bw.RunWorkerCompleted += FilterBmsCompleted;
@@ -1261,7 +1261,7 @@ namespace GridVisExplorer.ViewModel
                 {
                     // The error text is taken from the TimeStamp section of the config error's
                     // comment.
-                    View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), NxaLocalization.Instance.GetLanguage("ErrorInvalidServer") + error.Comment[ConfigError.CommentSection.TimeStamp]);
+                    View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), ZenmetixLocalization.Instance.GetLanguage("ErrorInvalidServer") + error.Comment[ConfigError.CommentSection.TimeStamp]);
                 }
 
                 mGridVisServers__.Clear();
@@ -1282,7 +1282,7 @@ namespace GridVisExplorer.ViewModel
             }
             catch (Exception ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), $"{NxaLocalization.Instance.GetLanguage("ErrorInvalidServer")}{ex}");
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), $"{ZenmetixLocalization.Instance.GetLanguage("ErrorInvalidServer")}{ex}");
             }
         }
 
@@ -1303,12 +1303,12 @@ namespace GridVisExplorer.ViewModel
 
                 foreach (var error in config.Errors)
                 {
-                    View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), NxaLocalization.Instance.GetLanguage("ErrorInvalidDatapoint") + error.Comment[ConfigError.CommentSection.TimeStamp]);
+                    View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), ZenmetixLocalization.Instance.GetLanguage("ErrorInvalidDatapoint") + error.Comment[ConfigError.CommentSection.TimeStamp]);
                 }
             }
             catch (Exception ex)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), $"{NxaLocalization.Instance.GetLanguage("ErrorInvalidDatapoint")}{ex}");
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), $"{ZenmetixLocalization.Instance.GetLanguage("ErrorInvalidDatapoint")}{ex}");
             }
         }
 
@@ -1317,7 +1317,7 @@ namespace GridVisExplorer.ViewModel
         /// </summary>
         private void ConvertDatapointsToProjects()
         {
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusConvertDatapoints"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusConvertDatapoints"));
             var bw = new BackgroundWorker();
             bw.DoWork += ConverterDatapointsToProjectsDoWork;
             bw.RunWorkerCompleted += ConverterDatapointsToProjectsCompleted;
@@ -1435,7 +1435,7 @@ namespace GridVisExplorer.ViewModel
         /// </summary>
         private void ConvertProjectsToDatapoints()
         {
-            mMainView__.LockUi(this, NxaLocalization.Instance.GetLanguage("StatusConvertProjects"));
+            mMainView__.LockUi(this, ZenmetixLocalization.Instance.GetLanguage("StatusConvertProjects"));
             var bw = new BackgroundWorker();
             bw.DoWork += ConverterProjectsToDatapointsDoWork;
             bw.RunWorkerCompleted += ConverterProjectsToDatapointsCompleted;
@@ -1452,7 +1452,7 @@ namespace GridVisExplorer.ViewModel
             mMainView__.UnLockUi(this);
             if (e.Error != null)
             {
-                View.ShowErrorMessage(NxaLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
+                View.ShowErrorMessage(ZenmetixLocalization.Instance.GetLanguage("MsgBoxErrorTitle"), e.Error.Message);
             }
             FilterBmsCommandAction(null);
         }
@@ -1525,8 +1525,8 @@ namespace GridVisExplorer.ViewModel
 
         public void AddServer(string name, string url)
         {
-            if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitleSaveServers"),
-                    NxaLocalization.Instance.GetLanguage("MsgBoxSaveServers")) == MessageBoxResult.Yes)
+            if (View.ShowYesNoQuestionMessage(ZenmetixLocalization.Instance.GetLanguage("TitleSaveServers"),
+                    ZenmetixLocalization.Instance.GetLanguage("MsgBoxSaveServers")) == MessageBoxResult.Yes)
             {
                 var server = new GridVisServer
                 {
@@ -1546,8 +1546,8 @@ namespace GridVisExplorer.ViewModel
 
         public void ModifySelectedServer(string newName, string newUrl)
         {
-            if (View.ShowYesNoQuestionMessage(NxaLocalization.Instance.GetLanguage("TitleSaveServers"),
-                    NxaLocalization.Instance.GetLanguage("MsgBoxSaveServers")) == MessageBoxResult.Yes)
+            if (View.ShowYesNoQuestionMessage(ZenmetixLocalization.Instance.GetLanguage("TitleSaveServers"),
+                    ZenmetixLocalization.Instance.GetLanguage("MsgBoxSaveServers")) == MessageBoxResult.Yes)
             {
                 // Datapoints refer to their server by name, so a new name is given to them too. The
                 // stored tree is rebuilt under it, and online results scanned under the old name are
