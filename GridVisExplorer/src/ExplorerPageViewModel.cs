@@ -640,8 +640,7 @@ namespace GridVisExplorer.ViewModel
 
             // The polling dialog and the confirmation come first, so the UI is locked only once
             // the user has agreed.
-            var answer =  View.ShowPollingWindow(out int pollingInSec);
-            if (!answer)
+            if (!View.ShowPollingWindow(out int pollingInSec))
             {
                 return;
             }
@@ -685,13 +684,7 @@ namespace GridVisExplorer.ViewModel
         /// <param name="e"></param>
         private void AddDatapointsDoWork(object sender, DoWorkEventArgs e)
         {
-            int pollingInSec;
-            var argPollingCount = e.Argument;
-            if (argPollingCount is int)
-            {
-                pollingInSec = (int)argPollingCount;
-            }
-            else
+            if (!(e.Argument is int pollingInSec))
             {
                 return;
             }
@@ -932,9 +925,7 @@ namespace GridVisExplorer.ViewModel
         /// <param name="o"></param>
         private void ChangePollingBmsCommandAction(object o)
         {
-            var answer = View.ShowPollingWindow(out int pollingInSec);
-
-            if (!answer)
+            if (!View.ShowPollingWindow(out int pollingInSec))
             {
                 return;
             }
@@ -974,13 +965,7 @@ namespace GridVisExplorer.ViewModel
         /// <param name="e"></param>
         private void ChangePollingBmsDoWork(object sender, DoWorkEventArgs e)
         {
-            int pollingInSec;
-            var argPollingCount = e.Argument;
-            if (argPollingCount is int)
-            {
-                pollingInSec = (int)argPollingCount;
-            }
-            else
+            if (!(e.Argument is int pollingInSec))
             {
                 // Without an int argument the list is saved unchanged. All interval changes happen
                 // below, and only on checked values.

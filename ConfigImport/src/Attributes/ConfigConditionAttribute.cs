@@ -47,7 +47,7 @@ namespace ConfigImport.Attributes
         {
             if(data is string)
             {
-                return EvaluateString(data as string) || false;
+                return EvaluateString(data as string);
             }
             switch (ConfigConditon)
             {

@@ -263,9 +263,7 @@ namespace valteVik.Items
         public static void SetItemFromObject(object Object, Dictionary<string, IItemFacade> items)
         {
             IItemFacade currentNode;
-            // The dynamic cast still resolves to the runtime type, so the properties of the actual
-            // instance are used.
-            foreach (var info in ((dynamic)Object).GetType().GetProperties())
+            foreach (var info in Object.GetType().GetProperties())
             {
                 // Only properties that have a facade under the same name are written; all others
                 // are ignored.
