@@ -5,7 +5,7 @@ using ZENMETIX.Toolbox.IO.Logging;
 using LogEntryBag = ZENMETIX.Toolbox.IO.Logging.LogEntryBag;
 using LogLevel    = ZENMETIX.Toolbox.IO.Logging.LogLevel;
 using LogContext  = zenmetixXIO.PlugKit.Logging.LogContext;
-using PakitLogLevel = zenmetixXIO.PlugKit.Logging.LogLevel;
+using PlugKitLogLevel = zenmetixXIO.PlugKit.Logging.LogLevel;
 
 namespace valteVik.Logging
 {
@@ -47,24 +47,24 @@ namespace valteVik.Logging
             switch (logBag.Level)
             {
                 case LogLevel.Warning:
-                    mPluginHost__.WriteLog(PakitLogLevel.Warning, logBag.Context.ToPlugKitLogContext(), logBag.Message);
+                    mPluginHost__.WriteLog(PlugKitLogLevel.Warning, logBag.Context.ToPlugKitLogContext(), logBag.Message);
                     break;
                 case LogLevel.Debug:
                     // Debug entries get a text prefix, so they can still be recognised if the host
                     // shows them together with other levels.
-                    mPluginHost__.WriteLog(PakitLogLevel.Debug, logBag.Context.ToPlugKitLogContext(), "DEBUG: ".Append(logBag.Message));
+                    mPluginHost__.WriteLog(PlugKitLogLevel.Debug, logBag.Context.ToPlugKitLogContext(), "DEBUG: ".Append(logBag.Message));
                     break;
                 case LogLevel.Info:
-                    mPluginHost__.WriteLog(PakitLogLevel.Information, logBag.Context.ToPlugKitLogContext(), logBag.Message);
+                    mPluginHost__.WriteLog(PlugKitLogLevel.Information, logBag.Context.ToPlugKitLogContext(), logBag.Message);
                     break;
                 case LogLevel.Exception:
-                    mPluginHost__.WriteLog(PakitLogLevel.Exception, logBag.Context.ToPlugKitLogContext(), logBag.Message);
+                    mPluginHost__.WriteLog(PlugKitLogLevel.Exception, logBag.Context.ToPlugKitLogContext(), logBag.Message);
                     break;
                 case LogLevel.Error:
-                    mPluginHost__.WriteLog(PakitLogLevel.Error, logBag.Context.ToPlugKitLogContext(), logBag.Message);
+                    mPluginHost__.WriteLog(PlugKitLogLevel.Error, logBag.Context.ToPlugKitLogContext(), logBag.Message);
                     break;
                 case LogLevel.Critical:
-                    mPluginHost__.WriteLog(PakitLogLevel.Critical, logBag.Context.ToPlugKitLogContext(), logBag.Message);
+                    mPluginHost__.WriteLog(PlugKitLogLevel.Critical, logBag.Context.ToPlugKitLogContext(), logBag.Message);
                     break;
                 
                 // Levels not listed here are dropped without output.
